@@ -8,10 +8,10 @@ namespace Example
     {
         public static void Main()
         {
-            Host host = new Host(Console.Out);
-            host.Load();
-            string line;
-            while ((line = Console.ReadLine()) != null) host.Run(line);
+                Host host = new Host(Console.Out);
+                host.Load();
+                string line;
+                while ((line = Console.ReadLine()) != null) host.Run(line);
         }
     }
 }

@@ -15,12 +15,12 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call)
         {
-            _calls.Add(call);
+                _calls.Add(call);
         }
 
         public void Invoke()
         {
-            foreach (UnityAction call in _calls.ToArray()) call();
+                foreach (UnityAction call in _calls.ToArray()) call();
         }
     }
 }
@@ -60,7 +60,7 @@ namespace UnityEngine.UI
 
         public RectTransform rectTransform
         {
-            get { return transform as RectTransform; }
+                get { return transform as RectTransform; }
         }
     }
 
@@ -68,8 +68,8 @@ namespace UnityEngine.UI
     {
         public enum Type
         {
-            Simple,
-            Sliced
+                Simple,
+                Sliced
         }
 
         public Sprite sprite;
@@ -95,9 +95,9 @@ namespace UnityEngine.UI
     {
         public enum MovementType
         {
-            Unrestricted,
-            Elastic,
-            Clamped
+                Unrestricted,
+                Elastic,
+                Clamped
         }
 
         public RectTransform content;
@@ -116,26 +116,26 @@ namespace TMPro
 {
     public enum FontStyles
     {
-        Normal,
-        Bold
+            Normal,
+            Bold
     }
 
     public enum TextAlignmentOptions
     {
-        Left,
-        Center
+            Left,
+            Center
     }
 
     public enum TextWrappingModes
     {
-        Normal,
-        NoWrap
+            Normal,
+            NoWrap
     }
 
     public enum TextOverflowModes
     {
-        Overflow,
-        Ellipsis
+            Overflow,
+            Ellipsis
     }
 
     /// <summary>A placeholder font: it has a name and no glyphs.</summary>

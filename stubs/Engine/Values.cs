@@ -12,13 +12,13 @@ namespace UnityEngine
 
         public Vector2(float x, float y)
         {
-            this.x = x;
-            this.y = y;
+                this.x = x;
+                this.y = y;
         }
 
         public static Vector2 zero
         {
-            get { return new Vector2(0f, 0f); }
+                get { return new Vector2(0f, 0f); }
         }
 
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
@@ -31,7 +31,7 @@ namespace UnityEngine
 
         public override string ToString()
         {
-            return string.Format(CultureInfo.InvariantCulture, "({0}, {1})", x, y);
+                return string.Format(CultureInfo.InvariantCulture, "({0}, {1})", x, y);
         }
     }
 
@@ -43,9 +43,9 @@ namespace UnityEngine
 
         public Vector3(float x, float y, float z)
         {
-            this.x = x;
-            this.y = y;
-            this.z = z;
+                this.x = x;
+                this.y = y;
+                this.z = z;
         }
     }
 
@@ -59,10 +59,10 @@ namespace UnityEngine
 
         public Rect(float x, float y, float width, float height)
         {
-            this.x = x;
-            this.y = y;
-            this.width = width;
-            this.height = height;
+                this.x = x;
+                this.y = y;
+                this.width = width;
+                this.height = height;
         }
 
         public float xMin { get { return x; } }
@@ -81,15 +81,15 @@ namespace UnityEngine
 
         public Color(float r, float g, float b, float a = 1f)
         {
-            this.r = r;
-            this.g = g;
-            this.b = b;
-            this.a = a;
+                this.r = r;
+                this.g = g;
+                this.b = b;
+                this.a = a;
         }
 
         public static Color white
         {
-            get { return new Color(1f, 1f, 1f, 1f); }
+                get { return new Color(1f, 1f, 1f, 1f); }
         }
     }
 
@@ -97,7 +97,7 @@ namespace UnityEngine
     {
         public static float Max(float a, float b)
         {
-            return a > b ? a : b;
+                return a > b ? a : b;
         }
     }
 

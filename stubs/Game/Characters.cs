@@ -24,74 +24,74 @@ public class Humanoid : MonoBehaviour
 
     protected virtual void Awake()
     {
-        m_visEquipment = GetComponent<VisEquipment>();
+            m_visEquipment = GetComponent<VisEquipment>();
     }
 
     public Inventory GetInventory()
     {
-        return m_inventory;
+            return m_inventory;
     }
 
     /// <summary>Puts the item in its slot, in place of what was there (in that hand or on that
     /// side of the back); false for an item that cannot be worn.</summary>
     public bool EquipItem(ItemDrop.ItemData item)
     {
-        ItemDrop.ItemData.ItemType type = item.m_shared.m_itemType;
-        if (type == ItemDrop.ItemData.ItemType.None || type == ItemDrop.ItemData.ItemType.Material) return false;
-        ref ItemDrop.ItemData slot = ref Slot(type, false);
-        if (slot != null) slot.m_equipped = false;
-        slot = item;
-        ref ItemDrop.ItemData back = ref Slot(type, true);
-        if (!ReferenceEquals(back, slot) && back != null) { back.m_equipped = false; back = null; }
-        item.m_equipped = true;
-        SetupVisEquipment(m_visEquipment, false);
-        return true;
+            ItemDrop.ItemData.ItemType type = item.m_shared.m_itemType;
+            if (type == ItemDrop.ItemData.ItemType.None || type == ItemDrop.ItemData.ItemType.Material) return false;
+            ref ItemDrop.ItemData slot = ref Slot(type, false);
+            if (slot != null) slot.m_equipped = false;
+            slot = item;
+            ref ItemDrop.ItemData back = ref Slot(type, true);
+            if (!ReferenceEquals(back, slot) && back != null) { back.m_equipped = false; back = null; }
+            item.m_equipped = true;
+            SetupVisEquipment(m_visEquipment, false);
+            return true;
     }
 
     public void UnequipItem(ItemDrop.ItemData item)
     {
-        if (item == null || !item.m_equipped) return;
-        ref ItemDrop.ItemData slot = ref Slot(item.m_shared.m_itemType, false);
-        if (ReferenceEquals(slot, item)) slot = null;
-        ref ItemDrop.ItemData back = ref Slot(item.m_shared.m_itemType, true);
-        if (ReferenceEquals(back, item)) back = null;
-        item.m_equipped = false;
-        SetupVisEquipment(m_visEquipment, false);
+            if (item == null || !item.m_equipped) return;
+            ref ItemDrop.ItemData slot = ref Slot(item.m_shared.m_itemType, false);
+            if (ReferenceEquals(slot, item)) slot = null;
+            ref ItemDrop.ItemData back = ref Slot(item.m_shared.m_itemType, true);
+            if (ReferenceEquals(back, item)) back = null;
+            item.m_equipped = false;
+            SetupVisEquipment(m_visEquipment, false);
     }
 
     /// <summary>Puts the hand gear on the back; it stays equipped.</summary>
     public void HideHandItems()
     {
-        if (m_leftItem == null && m_rightItem == null) return;
-        m_hiddenLeftItem = m_leftItem;
-        m_hiddenRightItem = m_rightItem;
-        m_leftItem = null;
-        m_rightItem = null;
-        SetupVisEquipment(m_visEquipment, false);
+            if (m_leftItem == null && m_rightItem == null) return;
+            m_hiddenLeftItem = m_leftItem;
+            m_hiddenRightItem = m_rightItem;
+            m_leftItem = null;
+            m_rightItem = null;
+            SetupVisEquipment(m_visEquipment, false);
     }
 
     /// <summary>The slot an item of the type goes to; for hand gear, the hand or that side of the
     /// back. Armor has no back slot, so its own slot is given.</summary>
     private ref ItemDrop.ItemData Slot(ItemDrop.ItemData.ItemType type, bool back)
     {
-        switch (type)
-        {
-            case ItemDrop.ItemData.ItemType.Helmet: return ref m_helmetItem;
-            case ItemDrop.ItemData.ItemType.Chest: return ref m_chestItem;
-            case ItemDrop.ItemData.ItemType.Legs: return ref m_legItem;
-            case ItemDrop.ItemData.ItemType.Shoulder: return ref m_shoulderItem;
-            case ItemDrop.ItemData.ItemType.Utility: return ref m_utilityItem;
-            case ItemDrop.ItemData.ItemType.Trinket: return ref m_trinketItem;
-            case ItemDrop.ItemData.ItemType.Shield:
-            case ItemDrop.ItemData.ItemType.Bow:
-            case ItemDrop.ItemData.ItemType.Torch:
-            case ItemDrop.ItemData.ItemType.TwoHandedWeaponLeft:
-                if (back) return ref m_hiddenLeftItem;
-                return ref m_leftItem;
-            default:
-                if (back) return ref m_hiddenRightItem;
-                return ref m_rightItem;
-        }
+            switch (type)
+            {
+                    case ItemDrop.ItemData.ItemType.Helmet: return ref m_helmetItem;
+                    case ItemDrop.ItemData.ItemType.Chest: return ref m_chestItem;
+                    case ItemDrop.ItemData.ItemType.Legs: return ref m_legItem;
+                    case ItemDrop.ItemData.ItemType.Shoulder: return ref m_shoulderItem;
+                    case ItemDrop.ItemData.ItemType.Utility: return ref m_utilityItem;
+                    case ItemDrop.ItemData.ItemType.Trinket: return ref m_trinketItem;
+                    case ItemDrop.ItemData.ItemType.Shield:
+                    case ItemDrop.ItemData.ItemType.Bow:
+                    case ItemDrop.ItemData.ItemType.Torch:
+                    case ItemDrop.ItemData.ItemType.TwoHandedWeaponLeft:
+                            if (back) return ref m_hiddenLeftItem;
+                            return ref m_leftItem;
+                    default:
+                            if (back) return ref m_hiddenRightItem;
+                            return ref m_rightItem;
+            }
     }
 
     /// <summary>Hands every slot to VisEquipment: hash and style for the left hand, the left back
@@ -100,26 +100,26 @@ public class Humanoid : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void SetupVisEquipment(VisEquipment visEq, bool isRagdoll)
     {
-        visEq.SetLeftItem(Hash(m_leftItem), Style(m_leftItem));
-        visEq.SetRightItem(Hash(m_rightItem));
-        visEq.SetLeftBackItem(Hash(m_hiddenLeftItem), Style(m_hiddenLeftItem));
-        visEq.SetRightBackItem(Hash(m_hiddenRightItem));
-        visEq.SetChestItem(Hash(m_chestItem));
-        visEq.SetLegItem(Hash(m_legItem));
-        visEq.SetHelmetItem(Hash(m_helmetItem));
-        visEq.SetShoulderItem(Hash(m_shoulderItem), Style(m_shoulderItem));
-        visEq.SetUtilityItem(Hash(m_utilityItem));
-        visEq.SetTrinketItem(m_trinketItem != null ? m_trinketItem.m_dropPrefab.name : "");
+            visEq.SetLeftItem(Hash(m_leftItem), Style(m_leftItem));
+            visEq.SetRightItem(Hash(m_rightItem));
+            visEq.SetLeftBackItem(Hash(m_hiddenLeftItem), Style(m_hiddenLeftItem));
+            visEq.SetRightBackItem(Hash(m_hiddenRightItem));
+            visEq.SetChestItem(Hash(m_chestItem));
+            visEq.SetLegItem(Hash(m_legItem));
+            visEq.SetHelmetItem(Hash(m_helmetItem));
+            visEq.SetShoulderItem(Hash(m_shoulderItem), Style(m_shoulderItem));
+            visEq.SetUtilityItem(Hash(m_utilityItem));
+            visEq.SetTrinketItem(m_trinketItem != null ? m_trinketItem.m_dropPrefab.name : "");
     }
 
     private static int Hash(ItemDrop.ItemData item)
     {
-        return item != null ? item.m_dropPrefab.name.GetStableHashCode() : 0;
+            return item != null ? item.m_dropPrefab.name.GetStableHashCode() : 0;
     }
 
     private static int Style(ItemDrop.ItemData item)
     {
-        return item != null ? item.m_variant : 0;
+            return item != null ? item.m_variant : 0;
     }
 }
 
@@ -133,19 +133,19 @@ public class Player : Humanoid
     /// <summary>True for an item name the player has picked up at least once.</summary>
     public bool IsKnownMaterial(string name)
     {
-        return m_knownMaterial.Contains(name);
+            return m_knownMaterial.Contains(name);
     }
 
     /// <summary>Puts a new item of the prefab, in the given style, into the inventory.</summary>
     public ItemDrop.ItemData Pickup(GameObject prefab, int variant)
     {
-        ItemDrop.ItemData item = new ItemDrop.ItemData();
-        item.m_shared = prefab.GetComponent<ItemDrop>().m_itemData.m_shared;
-        item.m_dropPrefab = prefab;
-        item.m_variant = variant;
-        m_inventory.AddItem(item);
-        m_knownMaterial.Add(item.m_shared.m_name);
-        return item;
+            ItemDrop.ItemData item = new ItemDrop.ItemData();
+            item.m_shared = prefab.GetComponent<ItemDrop>().m_itemData.m_shared;
+            item.m_dropPrefab = prefab;
+            item.m_variant = variant;
+            m_inventory.AddItem(item);
+            m_knownMaterial.Add(item.m_shared.m_name);
+            return item;
     }
 }
 
@@ -156,22 +156,22 @@ public class Inventory
 
     public void AddItem(ItemDrop.ItemData item)
     {
-        m_inventory.Add(item);
+            m_inventory.Add(item);
     }
 
     public List<ItemDrop.ItemData> GetAllItems()
     {
-        return m_inventory;
+            return m_inventory;
     }
 
     public List<ItemDrop.ItemData> GetEquippedItems()
     {
-        return m_inventory.FindAll(item => item.m_equipped);
+            return m_inventory.FindAll(item => item.m_equipped);
     }
 
     public bool ContainsItem(ItemDrop.ItemData item)
     {
-        return m_inventory.Contains(item);
+            return m_inventory.Contains(item);
     }
 }
 

@@ -20,8 +20,8 @@ namespace HudLayout
 
         public static void Register(string id, RectTransform target, string label)
         {
-            Registrations.Add(new Registration { Id = id, Target = target, Label = label });
-            Console.WriteLine("HudLayout: registered " + id + " (" + label + ")");
+                Registrations.Add(new Registration { Id = id, Target = target, Label = label });
+                Console.WriteLine("HudLayout: registered " + id + " (" + label + ")");
         }
     }
 }

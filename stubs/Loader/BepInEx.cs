@@ -16,9 +16,9 @@ namespace BepInEx
     {
         public BepInPlugin(string GUID, string Name, string Version)
         {
-            this.GUID = GUID;
-            this.Name = Name;
-            this.Version = Version;
+                this.GUID = GUID;
+                this.Name = Name;
+                this.Version = Version;
         }
 
         public string GUID { get; }
@@ -31,9 +31,9 @@ namespace BepInEx
     {
         protected BaseUnityPlugin()
         {
-            BepInPlugin info = (BepInPlugin)Attribute.GetCustomAttribute(GetType(), typeof(BepInPlugin));
-            Config = new ConfigFile();
-            Logger = new ManualLogSource(info != null ? info.Name : GetType().Name);
+                BepInPlugin info = (BepInPlugin)Attribute.GetCustomAttribute(GetType(), typeof(BepInPlugin));
+                Config = new ConfigFile();
+                Logger = new ManualLogSource(info != null ? info.Name : GetType().Name);
         }
 
         public ConfigFile Config { get; }
@@ -49,19 +49,19 @@ namespace BepInEx.Logging
     {
         public ManualLogSource(string sourceName)
         {
-            SourceName = sourceName;
+                SourceName = sourceName;
         }
 
         public string SourceName { get; }
 
         public void LogInfo(object data)
         {
-            Console.WriteLine("[Info   : " + SourceName + "] " + data);
+                Console.WriteLine("[Info   : " + SourceName + "] " + data);
         }
 
         public void LogError(object data)
         {
-            Console.WriteLine("[Error  : " + SourceName + "] " + data);
+                Console.WriteLine("[Error  : " + SourceName + "] " + data);
         }
     }
 }
@@ -73,8 +73,8 @@ namespace BepInEx.Configuration
     {
         public ConfigDefinition(string section, string key)
         {
-            Section = section;
-            Key = key;
+                Section = section;
+                Key = key;
         }
 
         public string Section { get; }
@@ -86,9 +86,9 @@ namespace BepInEx.Configuration
     {
         protected ConfigEntryBase(ConfigDefinition definition, Type settingType, string description)
         {
-            Definition = definition;
-            SettingType = settingType;
-            Description = description;
+                Definition = definition;
+                SettingType = settingType;
+                Description = description;
         }
 
         public ConfigDefinition Definition { get; }
@@ -105,26 +105,26 @@ namespace BepInEx.Configuration
         internal ConfigEntry(ConfigDefinition definition, T defaultValue, string description)
             : base(definition, typeof(T), description)
         {
-            _value = defaultValue;
+                _value = defaultValue;
         }
 
         public event EventHandler SettingChanged;
 
         public T Value
         {
-            get { return _value; }
-            set
-            {
-                if (EqualityComparer<T>.Default.Equals(_value, value)) return;
-                _value = value;
-                if (SettingChanged != null) SettingChanged(this, EventArgs.Empty);
-            }
+                get { return _value; }
+                set
+                {
+                        if (EqualityComparer<T>.Default.Equals(_value, value)) return;
+                        _value = value;
+                        if (SettingChanged != null) SettingChanged(this, EventArgs.Empty);
+                }
         }
 
         public override object BoxedValue
         {
-            get { return Value; }
-            set { Value = (T)value; }
+                get { return Value; }
+                set { Value = (T)value; }
         }
     }
 
@@ -136,21 +136,21 @@ namespace BepInEx.Configuration
         /// <summary>The setting at section and key, made with the default value the first time.</summary>
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
-            foreach (ConfigEntryBase entry in _entries)
-                if (entry.Definition.Section == section && entry.Definition.Key == key) return (ConfigEntry<T>)entry;
-            ConfigEntry<T> made = new ConfigEntry<T>(new ConfigDefinition(section, key), defaultValue, description);
-            _entries.Add(made);
-            return made;
+                foreach (ConfigEntryBase entry in _entries)
+                    if (entry.Definition.Section == section && entry.Definition.Key == key) return (ConfigEntry<T>)entry;
+                ConfigEntry<T> made = new ConfigEntry<T>(new ConfigDefinition(section, key), defaultValue, description);
+                _entries.Add(made);
+                return made;
         }
 
         public IEnumerator<KeyValuePair<ConfigDefinition, ConfigEntryBase>> GetEnumerator()
         {
-            foreach (ConfigEntryBase entry in _entries) yield return new KeyValuePair<ConfigDefinition, ConfigEntryBase>(entry.Definition, entry);
+                foreach (ConfigEntryBase entry in _entries) yield return new KeyValuePair<ConfigDefinition, ConfigEntryBase>(entry.Definition, entry);
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return GetEnumerator();
+                return GetEnumerator();
         }
     }
 }
@@ -163,7 +163,7 @@ namespace HarmonyLib
         /// <summary>Removes every patch this Harmony instance made.</summary>
         public static void UnpatchSelf(this Harmony harmony)
         {
-            harmony.UnpatchAll(harmony.Id);
+                harmony.UnpatchAll(harmony.Id);
         }
     }
 }
