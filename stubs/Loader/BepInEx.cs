@@ -84,16 +84,14 @@ namespace BepInEx.Configuration
     /// <summary>A setting whatever its type, as a configuration manager sees it.</summary>
     public abstract class ConfigEntryBase
     {
-        protected ConfigEntryBase(ConfigDefinition definition, Type settingType, string description)
+        protected ConfigEntryBase(ConfigDefinition definition, Type settingType)
         {
                 Definition = definition;
                 SettingType = settingType;
-                Description = description;
         }
 
         public ConfigDefinition Definition { get; }
         public Type SettingType { get; }
-        public string Description { get; }
         public abstract object BoxedValue { get; set; }
     }
 
@@ -102,8 +100,8 @@ namespace BepInEx.Configuration
     {
         private T _value;
 
-        internal ConfigEntry(ConfigDefinition definition, T defaultValue, string description)
-            : base(definition, typeof(T), description)
+        internal ConfigEntry(ConfigDefinition definition, T defaultValue)
+            : base(definition, typeof(T))
         {
                 _value = defaultValue;
         }
@@ -138,7 +136,7 @@ namespace BepInEx.Configuration
         {
                 foreach (ConfigEntryBase entry in _entries)
                     if (entry.Definition.Section == section && entry.Definition.Key == key) return (ConfigEntry<T>)entry;
-                ConfigEntry<T> made = new ConfigEntry<T>(new ConfigDefinition(section, key), defaultValue, description);
+                ConfigEntry<T> made = new ConfigEntry<T>(new ConfigDefinition(section, key), defaultValue);
                 _entries.Add(made);
                 return made;
         }
