@@ -316,8 +316,8 @@ namespace Glamour
                         LookEntry captured = look;
                         ItemDrop.ItemData target = item;
                         // A click stores the look and redraws both rows so the new icon and mark
-                        // show.
-                        cell.m_button.onClick.AddListener(() => { PutOn(target, captured.Value); RebuildSlots(); RebuildLooks(); });
+                        // show; the grid keeps its scroll, as its contents stay the same.
+                        cell.m_button.onClick.AddListener(() => { Vector2 scrolled = _gridContent.anchoredPosition; PutOn(target, captured.Value); RebuildSlots(); RebuildLooks(); _gridContent.anchoredPosition = scrolled; });
                 }
                 // Rounds up: 17 looks make 3 rows of 8.
                 SetGridHeight((looks.Count + 7) / 8);

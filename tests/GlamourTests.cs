@@ -141,9 +141,13 @@ namespace Glamour.Tests
                 ItemDrop.ItemData helmet = _host.Player.GetInventory().GetAllItems()[0];
                 Assert.Equal("Bronze helmet", Cells("Content")[2]);
 
+                // Scrolled down, as the scroll wheel leaves the grid: a click keeps it there.
+                RectTransform grid = (RectTransform)_host.Find("Content").transform;
+                grid.anchoredPosition = new Vector2(0f, 64f);
                 Run("click look 2");
                 Assert.Equal("HelmetB", Look(helmet));
                 Assert.Equal(Hash("HelmetB"), Vis.m_helmetItem);
+                Assert.Equal(new Vector2(0f, 64f), grid.anchoredPosition);
 
                 Run("click look 0");
                 Assert.Null(Look(helmet));
